@@ -1,0 +1,11 @@
+namespace PdfChokipeta.Models;
+
+/// <summary>
+/// Three preset sizes for page preview images.
+/// </summary>
+public enum ThumbnailSize
+{
+    Small,
+    Medium,
+    Large,
+}
