@@ -81,6 +81,46 @@ public sealed class WorkspaceTests
     }
 
     [Fact]
+    public void MovePages_MovesForwardWithinAnOutput()
+    {
+        _workspace.AddSources([Source("a", 4)], AddMode.AppendToLast);
+        var pages = _workspace.Outputs[0].Pages;
+
+        _workspace.MovePages([pages[1], pages[0]], _workspace.Outputs[0], 3);
+        Assert.Equal(["A-3", "A-1", "A-2", "A-4"], Labels(0));
+        Assert.Equal([1, 2, 3, 4], pages.Select(p => p.OutputPageNumber));
+    }
+
+    [Fact]
+    public void MovePages_RemovesEmptiedOutputAndUndoBringsItBack()
+    {
+        _workspace.AddSources([Source("a", 2), Source("b", 1)], AddMode.SeparateFiles);
+        var b = _workspace.Outputs[1];
+
+        _workspace.MovePages([b.Pages[0]], _workspace.Outputs[0], 1);
+        Assert.Equal(["A-1", "B-1", "A-2"], Labels(0));
+        Assert.Single(_workspace.Outputs);
+
+        _workspace.Undo();
+        Assert.Equal(["A-1", "A-2"], Labels(0));
+        Assert.Same(b, _workspace.Outputs[1]);
+        Assert.Equal(["B-1"], Labels(1));
+    }
+
+    [Fact]
+    public void MovePages_OntoOwnPlaceRecordsNothing()
+    {
+        _workspace.AddSources([Source("a", 3)], AddMode.AppendToLast);
+        var pages = _workspace.Outputs[0].Pages;
+
+        _workspace.MovePages([pages[1]], _workspace.Outputs[0], 2);
+        Assert.Equal(["A-1", "A-2", "A-3"], Labels(0));
+
+        _workspace.Undo();
+        Assert.True(_workspace.IsEmpty);
+    }
+
+    [Fact]
     public void ToggleExcluded_ExcludesMixedSelectionThenIncludesIt()
     {
         _workspace.AddSources([Source("a", 3)], AddMode.AppendToLast);

@@ -121,6 +121,37 @@ public sealed class Workspace
     }
 
     /// <summary>
+    /// Moves the pages, in workspace order, to index in target; index counts the pages as they
+    /// stood before the move. An output the move empties goes.
+    /// </summary>
+    public void MovePages(IReadOnlyCollection<PageItem> pages, OutputFile target, int index)
+    {
+        var moved = pages.ToHashSet();
+        var ordered = AllPages.Where(moved.Contains).ToList();
+        if (ordered.Count == 0 || IsSamePosition(ordered, target, index))
+        {
+            return;
+        }
+
+        RecordUndo();
+        // Moved pages that stood before index shift it left, as MoveOutput does for outputs.
+        index = Math.Clamp(index, 0, target.Pages.Count);
+        index -= target.Pages.Take(index).Count(moved.Contains);
+        foreach (var page in ordered)
+        {
+            page.Output.Pages.Remove(page);
+        }
+
+        foreach (var page in ordered)
+        {
+            target.Pages.Insert(index++, page);
+        }
+
+        RemoveEmptyOutputs();
+        Refresh();
+    }
+
+    /// <summary>
     /// True when the ordered pages already sit contiguously in target and index falls inside or at
     /// either edge of that run, e.g. pages at 3..4 with index 3, 4 or 5.
     /// </summary>
@@ -263,9 +294,6 @@ public sealed class Workspace
         Changed?.Invoke(this, EventArgs.Empty);
     }
 
-    /// <summary>
-    /// Not called by any method here.
-    /// </summary>
     private void RemoveEmptyOutputs()
     {
         foreach (var output in Outputs.Where(o => o.Pages.Count == 0).ToList())
