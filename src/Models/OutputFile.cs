@@ -61,6 +61,5 @@ public sealed class OutputFile : ObservableObject
         }
 
         Runs = SourceRun.Split(Pages).ToList();
-        OnPropertyChanged(nameof(HasIncludedPages));
     }
 }
