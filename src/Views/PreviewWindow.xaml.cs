@@ -180,8 +180,8 @@ public partial class PreviewWindow : Window
 
         foreach (var page in file.Pages)
         {
-            // Checked only between pages, so a render already awaited still finishes before the
-            // loop stops.
+            // Checked between pages and again after each render, so a pass that a newer one
+            // cancelled while its render was awaited writes no stale image.
             if (cancellation.IsCancellationRequested)
             {
                 return;
@@ -201,6 +201,11 @@ public partial class PreviewWindow : Window
             }
 
             var image = await _images.RenderAsync(page.Page, width);
+            if (cancellation.IsCancellationRequested)
+            {
+                return;
+            }
+
             if (image is null)
             {
                 // A failed render keeps whatever image the page already had.
