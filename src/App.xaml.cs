@@ -12,13 +12,13 @@ public static class AppInfo
     public const string Tagline = "PDF を切って、つなげて、並べ替え";
     public const string DataFolderName = "PdfChokipeta";
 
-    public static string Version => GetVersion(System.Reflection.Assembly.GetExecutingAssembly());
+    public static string Version => GetVersion(Assembly.GetExecutingAssembly());
 
-    public static string GetVersion(System.Reflection.Assembly assembly)
+    public static string GetVersion(Assembly assembly)
     {
         // Falls back from the informational version to the assembly version, then to "不明", so the
         // result is never null.
-        var info = assembly.GetCustomAttribute<System.Reflection.AssemblyInformationalVersionAttribute>()
+        var info = assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>()
             ?.InformationalVersion
             ?? assembly.GetName().Version?.ToString()
             ?? "不明";

@@ -1,3 +1,4 @@
+using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -13,7 +14,7 @@ public partial class AboutWindow : Window
     private readonly IReadOnlyList<(string Key, string Value)> _environment = new[]
     {
         ("バージョン", AppInfo.Version),
-        ("OS", $"{System.Runtime.InteropServices.RuntimeInformation.OSDescription} ({System.Runtime.InteropServices.RuntimeInformation.OSArchitecture})")
+        ("OS", $"{RuntimeInformation.OSDescription} ({RuntimeInformation.OSArchitecture})")
     };
 
     public AboutWindow()

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows;
 using PdfChokipeta.Models;
 
 namespace PdfChokipeta.Views;
@@ -7,7 +8,7 @@ namespace PdfChokipeta.Views;
 /// <summary>プレビューで切り替える、出力予定のファイル 1 個分。</summary>
 public sealed class PreviewFile
 {
-    public PreviewFile(OutputFile output, System.Func<PageItem, System.Windows.Size> getPageSize)
+    public PreviewFile(OutputFile output, Func<PageItem, Size> getPageSize)
     {
         Output = output;
 

@@ -62,7 +62,7 @@ public sealed class PreviewPage : ObservableObject
     {
         // Rounded to whole units so the border box does not land on fractional sizes; a 612-wide
         // page at 0.75 gives 459.
-        DisplayWidth = System.Math.Round(_actualSize.Width * zoom);
-        DisplayHeight = System.Math.Round(_actualSize.Height * zoom);
+        DisplayWidth = Math.Round(_actualSize.Width * zoom);
+        DisplayHeight = Math.Round(_actualSize.Height * zoom);
     }
 }
