@@ -26,12 +26,12 @@ public sealed class SourceDocument
     /// <summary>ページ番号表示に使う A, B, C, … のラベル。</summary>
     public string Label { get; }
 
-    private static string ToLabel(int index)
+    private static string ToLabel(int id)
     {
         var label = "";
         // Letters with no zero digit: ids 0, 25, 26 and 27 give A, Z, AA and AB. A negative id
         // gives an empty label.
-        for (var n = index + 1; n > 0; n = (n - 1) / 26)
+        for (var n = id + 1; n > 0; n = (n - 1) / 26)
         {
             label = (char)('A' + (n - 1) % 26) + label;
         }
